@@ -377,7 +377,7 @@ namespace HCM6thLib
 							else if (PhaseSequenceN[i, phase2] == "Lag" & PhaseSequenceN[i, q] == "Lead")
 								{
 								//          lagging phase with leading permissive left turns
-								caseNo[i, j] =  StartUpReactionTime;
+								caseNo[i, j] = (float)1.3;
 								TimerPermL1_LT[i, j] = startUpLost;
 								TimerPermEU_LT[i, j] = 0;
 								if (PhaseDallasN[i, phase2] == 1)

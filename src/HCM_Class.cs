@@ -21,10 +21,6 @@ namespace HCM6thLib
         /// </summary>
         public float CriticalMergeGap = 3.7f;
         /// <summary>
-        /// Case code of a lagging left turn with a leading partner.
-        /// </summary>
-        public const float StartUpReactionTime = 1.3f;
-        /// <summary>
         /// Service times below this are treated as absent.
         /// </summary>
         public const float smallNbr = 0.001f;
