@@ -114,8 +114,8 @@ namespace HCM6thLib
 		/// </summary>
 		public void ComputePermServeTime(ref object intNo)
 		{
-			int gapEU;
-			int gapEU2;
+			int mThru;
+			int leftTimer;
 			int i;
 			int j;
 			int k;
@@ -123,10 +123,10 @@ namespace HCM6thLib
 			int n;
 			int q;
 			int phase2;
-			int phase3;
-			int phase4;
-			int otherPhase;
-			int phaseRight;
+			int mLeft;
+			int concurThruTimer;
+			int oppThru;
+			int mRight;
 			int s;
 			float[] l2s = new float[9];
 			float totalManeuver;
@@ -142,14 +142,14 @@ namespace HCM6thLib
 			object argIntNo;
 			object argPhase;
 			object argPhase2;
-			object argPhase3;
-			object argOtherPhase;
+			object argMLeft;
+			object argOppThru;
 			object argQ;
 			object argK;
-			object argGapEU2;
+			object argLeftTimer;
 			object argN;
 			object argM;
-			object argPhase4;
+			object argConcurThruTimer;
 			object argX;
 			object argX1;
 			object argFlag;
@@ -166,52 +166,52 @@ namespace HCM6thLib
 			for (j = 1; j <= 8; j++)
 				{
 				phase2 = TimerPhaseAssign[i, j, 0];
-				phase3 = TimerPhaseAssign[i, j, 1];
-				gapEU = TimerPhaseAssign[i, j, 2];
-				phaseRight = TimerPhaseAssign[i, j, 3];
+				mLeft = TimerPhaseAssign[i, j, 1];
+				mThru = TimerPhaseAssign[i, j, 2];
+				mRight = TimerPhaseAssign[i, j, 3];
 				s = 0;
 				totalManeuver = 0;
 				y3 = 0;
-				otherPhase = 0;
+				oppThru = 0;
 				q = 0;
 				k = 0;
 				x = 0;
 				x1 = 0;
-				gapEU2 = 0;
+				leftTimer = 0;
 				n = 0;
 				m = 0;
-				phase4 = 0;
-				// Skips phases with no lanes on phase3, gapEU or phaseRight. Their l2s entry stays
+				concurThruTimer = 0;
+				// Skips phases with no lanes on mLeft, mThru or mRight. Their l2s entry stays
 				// at 0 and their TimerPermEffGreen is left as it was.
-				if  (IntLanesN[i, phase3] + IntLanesN[i, gapEU] + IntLanesN[i, phaseRight] > 0)
+				if  (IntLanesN[i, mLeft] + IntLanesN[i, mThru] + IntLanesN[i, mRight] > 0)
 					{
 					argIntNo = i;
 					argPhase = j;
 					argPhase2 = phase2;
-					argPhase3 = phase3;
-					argOtherPhase = otherPhase;
+					argMLeft = mLeft;
+					argOppThru = oppThru;
 					argQ = q;
 					argK = k;
-					argGapEU2 = gapEU2;
+					argLeftTimer = leftTimer;
 					argN = n;
 					argM = m;
-					argPhase4 = phase4;
+					argConcurThruTimer = concurThruTimer;
 					argX = x;
 					argX1 = x1;
-					// The related phase indices (q, n, m, phase4, gapEU2, otherPhase) are filled
+					// The related indices (q, n, m, concurThruTimer, leftTimer, oppThru) are filled
 					// here and then unboxed. Every branch below relies on them, so this call must
 					// come before the lookups that follow.
-					ComputePhaseAndTimerSettings(ref argIntNo, ref argPhase, ref argPhase2, ref argPhase3, ref argOtherPhase, ref argQ, ref argK, ref argGapEU2, ref argN, ref argM, ref argPhase4, ref argX, ref argX1);
+					ComputePhaseAndTimerSettings(ref argIntNo, ref argPhase, ref argPhase2, ref argMLeft, ref argOppThru, ref argQ, ref argK, ref argLeftTimer, ref argN, ref argM, ref argConcurThruTimer, ref argX, ref argX1);
 					x1 = Convert.ToSingle(argX1);
 					x = Convert.ToSingle(argX);
-					phase4 = Convert.ToInt32(argPhase4);
+					concurThruTimer = Convert.ToInt32(argConcurThruTimer);
 					m = Convert.ToInt32(argM);
 					n = Convert.ToInt32(argN);
-					gapEU2 = Convert.ToInt32(argGapEU2);
+					leftTimer = Convert.ToInt32(argLeftTimer);
 					k = Convert.ToInt32(argK);
 					q = Convert.ToInt32(argQ);
-					otherPhase = Convert.ToInt32(argOtherPhase);
-					phase3 = Convert.ToInt32(argPhase3);
+					oppThru = Convert.ToInt32(argOppThru);
+					mLeft = Convert.ToInt32(argMLeft);
 					phase2 = Convert.ToInt32(argPhase2);
 					argIntNo = i;
 					argN = n;
@@ -221,13 +221,13 @@ namespace HCM6thLib
 					// getLongerLTTHRT, plus that movement's start-up lost time. Service time is
 					// the permissive green left after z is taken out.
 					z = TimerQueClearTime[i, n, s] + IntStartUpLostTimeN[i, y];
-					z1 = IntEndUseN[i, phase3];
-					startUpLost = IntStartUpLostTimeN[i, phase3];
+					z1 = IntEndUseN[i, mLeft];
+					startUpLost = IntStartUpLostTimeN[i, mLeft];
 					// compute left turn time available for the left turn phase.
 					//        left turn mode is protected
 					if (PhaseLeftModeN[i, phase2] == "Pr/Pm")
 						{
-						if (IntLanesN[i, phase3] > 0)
+						if (IntLanesN[i, mLeft] > 0)
 							{
 							// Case codes in caseNo follow the pattern: 1.1 is lead/lead, 1.2 is
 							// lead with a lagging or permissive partner, 1.4 is lag/lag. The Perm.
@@ -262,20 +262,20 @@ namespace HCM6thLib
 								if (PhaseDallasN[i, phase2] == 1)
 									{
 									argIntNo = i;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argLostTime = startUpLost;
 									argEndUse = z1;
-									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argPhase4, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
+									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argConcurThruTimer, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
 									argIntNo = i;
 									argPhase = j;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argExtra = 0.0;
 									argEndUse = z1;
-									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argPhase4, ref argN, ref argFlag, ref argExtra, ref argEndUse);
+									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argConcurThruTimer, ref argN, ref argFlag, ref argExtra, ref argEndUse);
 									}
 								else
 									{
@@ -284,7 +284,7 @@ namespace HCM6thLib
 									// acts as the else case.
 									if (TimerDuration[i, m] < TimerDuration[i, j])
 										{
-										TimerPermEffGreen[i, j] = TimerDuration[i, n] - TimerIntergreen[i, phase4] - x2 + z1;
+										TimerPermEffGreen[i, j] = TimerDuration[i, n] - TimerIntergreen[i, concurThruTimer] - x2 + z1;
 										// Effective green never drops below 0.1, while service
 										// time may be 0. Each service time is then capped at the
 										// effective green, so it can never exceed it.
@@ -292,7 +292,7 @@ namespace HCM6thLib
 											{
 											TimerPermEffGreen[i, j] = (float)0.1;
 											}
-										totalManeuver = (float)(TimerDuration[i, n] - z - TimerIntergreen[i, phase4] - 0.0 + z1);
+										totalManeuver = (float)(TimerDuration[i, n] - z - TimerIntergreen[i, concurThruTimer] - 0.0 + z1);
 										if (totalManeuver < 0)
 											{
 											totalManeuver = 0;
@@ -306,14 +306,14 @@ namespace HCM6thLib
 									else if (TimerDuration[i, m] >= TimerDuration[i, j])
 										{
 										argIntNo = i;
-										argPhase4 = phase4;
+										argConcurThruTimer = concurThruTimer;
 										argN = n;
 										argFlag = 0;
 										argLostTime = x2;
 										argEndUse = z1;
-										TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argPhase4, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
-										totalManeuver = (float)(TimerDuration[i, j] + TimerDuration[i, n] - TimerDuration[i, m] - TimerIntergreen[i, phase4] - 0.0 + z1);
-										y3 = (float)(TimerDuration[i, n] - z - TimerIntergreen[i, phase4] - 0.0 + z1);
+										TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argConcurThruTimer, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
+										totalManeuver = (float)(TimerDuration[i, j] + TimerDuration[i, n] - TimerDuration[i, m] - TimerIntergreen[i, concurThruTimer] - 0.0 + z1);
+										y3 = (float)(TimerDuration[i, n] - z - TimerIntergreen[i, concurThruTimer] - 0.0 + z1);
 										if (y3 < totalManeuver)
 											{
 											totalManeuver = y3;
@@ -330,7 +330,7 @@ namespace HCM6thLib
 										}
 									}
 								}
-							else if (PhaseSequenceN[i, phase2] == "Lead" & PhaseSequenceN[i, q] == "Lag" | PhaseSequenceN[i, phase2] == "Lead" & PhaseLeftModeN[i, q] == "Perm." | PhaseSequenceN[i, phase2] == "Lead" & PhaseLeftModeN[i, otherPhase] == "Perm.")
+							else if (PhaseSequenceN[i, phase2] == "Lead" & PhaseSequenceN[i, q] == "Lag" | PhaseSequenceN[i, phase2] == "Lead" & PhaseLeftModeN[i, q] == "Perm." | PhaseSequenceN[i, phase2] == "Lead" & PhaseLeftModeN[i, oppThru] == "Perm.")
 								{
 								//          leading phase with permissive left turns
 								caseNo[i, j] = (float)1.2;
@@ -339,30 +339,30 @@ namespace HCM6thLib
 								if (PhaseDallasN[i, phase2] == 1)
 									{
 									argIntNo = i;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argLostTime = startUpLost;
 									argEndUse = z1;
-									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argPhase4, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
+									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argConcurThruTimer, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
 									argIntNo = i;
 									argPhase = j;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argExtra = 0.0;
 									argEndUse = z1;
-									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argPhase4, ref argN, ref argFlag, ref argExtra, ref argEndUse);
+									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argConcurThruTimer, ref argN, ref argFlag, ref argExtra, ref argEndUse);
 									}
 								else
 									{
-									totalManeuver = (float)(TimerDuration[i, phase4] - TimerIntergreen[i, phase4] - TimerDuration[i, gapEU2] - 0.0 + z1);
+									totalManeuver = (float)(TimerDuration[i, concurThruTimer] - TimerIntergreen[i, concurThruTimer] - TimerDuration[i, leftTimer] - 0.0 + z1);
 									if (totalManeuver < 0.1)
 										{
 										totalManeuver = (float)0.1;
 										}
 									TimerPermEffGreen[i, j] = totalManeuver;
-									totalManeuver = (float)(TimerDuration[i, phase4] - TimerIntergreen[i, phase4] - TimerDuration[i, gapEU2] - z - 0.0 + z1);
+									totalManeuver = (float)(TimerDuration[i, concurThruTimer] - TimerIntergreen[i, concurThruTimer] - TimerDuration[i, leftTimer] - z - 0.0 + z1);
 									if (totalManeuver < 0)
 										{
 										totalManeuver = 0;
@@ -383,20 +383,20 @@ namespace HCM6thLib
 								if (PhaseDallasN[i, phase2] == 1)
 									{
 									argIntNo = i;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argLostTime = startUpLost;
 									argEndUse = z1;
-									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argPhase4, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
+									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argConcurThruTimer, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
 									argIntNo = i;
 									argPhase = j;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argExtra = 0.0;
 									argEndUse = z1;
-									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argPhase4, ref argN, ref argFlag, ref argExtra, ref argEndUse);
+									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argConcurThruTimer, ref argN, ref argFlag, ref argExtra, ref argEndUse);
 									}
 								else
 									{
@@ -423,14 +423,14 @@ namespace HCM6thLib
 									l2s[j] = totalManeuver;
 									}
 								}
-							else if (PhaseSequenceN[i, phase2] == "Lag" & PhaseSequenceN[i, q] == "Lag" | PhaseSequenceN[i, phase2] == "Lag" & PhaseLeftModeN[i, q] == "Perm." | PhaseSequenceN[i, phase2] == "Lag" & PhaseLeftModeN[i, otherPhase] == "Perm.")
+							else if (PhaseSequenceN[i, phase2] == "Lag" & PhaseSequenceN[i, q] == "Lag" | PhaseSequenceN[i, phase2] == "Lag" & PhaseLeftModeN[i, q] == "Perm." | PhaseSequenceN[i, phase2] == "Lag" & PhaseLeftModeN[i, oppThru] == "Perm.")
 								{
 								//          lagging phase with lagging permissive left turns
 								caseNo[i, j] = (float)1.4;
-								y3 = TimerDuration[i, phase4] - TimerIntergreen[i, phase4];
+								y3 = TimerDuration[i, concurThruTimer] - TimerIntergreen[i, concurThruTimer];
 								// Permissive end use is the part of phase n that runs past
-								// phase4's green, clamped to [0, z1]. For example, with n at 30
-								// and phase4 green at 25, 5 is used; if z1 is 3, the value is
+								// concurThruTimer's green, clamped to [0, z1]. For example, with n at 30
+								// and concurThruTimer green at 25, 5 is used; if z1 is 3, the value is
 								// limited to 3.
 								permEndUse = TimerDuration[i, n] - y3;
 								if (permEndUse < 0)
@@ -446,24 +446,24 @@ namespace HCM6thLib
 								if (PhaseDallasN[i, phase2] == 1)
 									{
 									argIntNo = i;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argLostTime = startUpLost;
 									argEndUse = z1;
-									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argPhase4, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
+									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argConcurThruTimer, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
 									argIntNo = i;
 									argPhase = j;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argExtra = 0.0;
 									argEndUse = z1;
-									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argPhase4, ref argN, ref argFlag, ref argExtra, ref argEndUse);
+									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argConcurThruTimer, ref argN, ref argFlag, ref argExtra, ref argEndUse);
 									}
 								else
 									{
-									// Uses the shorter of the two greens, n and phase4. The
+									// Uses the shorter of the two greens, n and concurThruTimer. The
 									// permissive movement can only run while both are showing
 									// green.
 									totalManeuver = TimerDuration[i, n] - TimerIntergreen[i, n];
@@ -498,7 +498,7 @@ namespace HCM6thLib
 						}
 					else if (PhaseLeftModeN[i, phase2] == "Perm.")
 						{
-						if (IntVolumeN[i, phase3] > 0)
+						if (IntVolumeN[i, mLeft] > 0)
 							{
 							if (PhaseSequenceN[i, q] == "Lead")
 								{
@@ -510,20 +510,20 @@ namespace HCM6thLib
 								if (PhaseDallasN[i, phase2] == 1)
 									{
 									argIntNo = i;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argLostTime = startUpLost;
 									argEndUse = z1;
-									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argPhase4, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
+									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argConcurThruTimer, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
 									argIntNo = i;
 									argPhase = j;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argExtra = 0.0;
 									argEndUse = z1;
-									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argPhase4, ref argN, ref argFlag, ref argExtra, ref argEndUse);
+									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argConcurThruTimer, ref argN, ref argFlag, ref argExtra, ref argEndUse);
 									}
 								else
 									{
@@ -558,24 +558,24 @@ namespace HCM6thLib
 								if (PhaseDallasN[i, phase2] == 1)
 									{
 									argIntNo = i;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argLostTime = startUpLost;
 									argEndUse = z1;
-									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argPhase4, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
+									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argConcurThruTimer, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
 									argIntNo = i;
 									argPhase = j;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argExtra = 0.0;
 									argEndUse = z1;
-									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argPhase4, ref argN, ref argFlag, ref argExtra, ref argEndUse);
+									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argConcurThruTimer, ref argN, ref argFlag, ref argExtra, ref argEndUse);
 									}
 								else
 									{
-									y3 = TimerDuration[i, phase4] - TimerIntergreen[i, phase4];
+									y3 = TimerDuration[i, concurThruTimer] - TimerIntergreen[i, concurThruTimer];
 									totalManeuver = TimerDuration[i, n] - TimerIntergreen[i, n];
 									if (y3 < totalManeuver)
 										{
@@ -599,20 +599,20 @@ namespace HCM6thLib
 								TimerPermL1_LT[i, j] = startUpLost;
 								TimerPermEU_LT[i, j] = z1;
 								argIntNo = i;
-								argPhase4 = phase4;
+								argConcurThruTimer = concurThruTimer;
 								argN = n;
 								argFlag = 0;
 								argLostTime = startUpLost;
 								argEndUse = z1;
-								TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argPhase4, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
+								TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argConcurThruTimer, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
 								argIntNo = i;
 								argPhase = j;
-								argPhase4 = phase4;
+								argConcurThruTimer = concurThruTimer;
 								argN = n;
 								argFlag = 0;
 								argExtra = 0.0;
 								argEndUse = z1;
-								l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argPhase4, ref argN, ref argFlag, ref argExtra, ref argEndUse);
+								l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argConcurThruTimer, ref argN, ref argFlag, ref argExtra, ref argEndUse);
 								}
 							}
 						else
@@ -629,13 +629,13 @@ namespace HCM6thLib
 					else if (PhaseLeftModeN[i, phase2] == "--" & TimerProtPermWithShared[i, j] > 0) // shared LT phases
 						{ 
 						//shared LT phase...
-						phase2 = TimerPhaseAssign[i, gapEU2, 0];  // obtain the phase2 associated with the Shared LT phase
-						// Only shared LT phases with no lanes of their own on phase3 are handled.
-						// If phase3 has lanes, this leaves l2s at 0 and the effective green
+						phase2 = TimerPhaseAssign[i, leftTimer, 0];  // obtain the phase2 associated with the Shared LT phase
+						// Only shared LT phases with no lanes of their own on mLeft are handled.
+						// If mLeft has lanes, this leaves l2s at 0 and the effective green
 						// unchanged.
-						if (IntLanesN[i, phase3] == 0) 
+						if (IntLanesN[i, mLeft] == 0) 
 							{
-							if (PhaseSequenceN[i, phase2] == "Lead" & PhaseSequenceN[i, q] == "Lag" | PhaseSequenceN[i, phase2] == "Lead" & PhaseLeftModeN[i, q] == "Perm." | PhaseSequenceN[i, phase2] == "Lead" & PhaseLeftModeN[i, otherPhase] == "Perm.")
+							if (PhaseSequenceN[i, phase2] == "Lead" & PhaseSequenceN[i, q] == "Lag" | PhaseSequenceN[i, phase2] == "Lead" & PhaseLeftModeN[i, q] == "Perm." | PhaseSequenceN[i, phase2] == "Lead" & PhaseLeftModeN[i, oppThru] == "Perm.")
 								{
 								//          leading phase with permissive left turns
 								caseNo[i, j] = (float)(Conversion.Int(caseNo[i, j]) + 0.2);
@@ -644,30 +644,30 @@ namespace HCM6thLib
 								if (PhaseDallasN[i, phase2] == 1)
 									{
 									argIntNo = i;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argLostTime = startUpLost;
 									argEndUse = z1;
-									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argPhase4, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
+									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argConcurThruTimer, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
 									argIntNo = i;
 									argPhase = j;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argExtra = 0.0;
 									argEndUse = z1;
-									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argPhase4, ref argN, ref argFlag, ref argExtra, ref argEndUse);
+									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argConcurThruTimer, ref argN, ref argFlag, ref argExtra, ref argEndUse);
 									}
 								else
 									{
-									totalManeuver = (float)(TimerDuration[i, phase4] - TimerIntergreen[i, phase4] - TimerDuration[i, gapEU2] - 0.0 + z1);
+									totalManeuver = (float)(TimerDuration[i, concurThruTimer] - TimerIntergreen[i, concurThruTimer] - TimerDuration[i, leftTimer] - 0.0 + z1);
 									if (totalManeuver < 0.1)
 										{
 										totalManeuver = (float)0.1;
 										}
 									TimerPermEffGreen[i, j] = totalManeuver;
-									totalManeuver = (float)(TimerDuration[i, phase4] - TimerIntergreen[i, phase4] - TimerDuration[i, gapEU2] - z - 0.0 + z1);
+									totalManeuver = (float)(TimerDuration[i, concurThruTimer] - TimerIntergreen[i, concurThruTimer] - TimerDuration[i, leftTimer] - z - 0.0 + z1);
 									if (totalManeuver < (float)0)
 										{
 										totalManeuver = (float)0;
@@ -688,20 +688,20 @@ namespace HCM6thLib
 								if (PhaseDallasN[i, phase2] == 1)
 									{
 									argIntNo = i;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argLostTime = startUpLost;
 									argEndUse = z1;
-									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argPhase4, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
+									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argConcurThruTimer, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
 									argIntNo = i;
 									argPhase = j;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argExtra = 0.0;
 									argEndUse = z1;
-									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argPhase4, ref argN, ref argFlag, ref argExtra, ref argEndUse);
+									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argConcurThruTimer, ref argN, ref argFlag, ref argExtra, ref argEndUse);
 									}
 								else
 									{
@@ -728,11 +728,11 @@ namespace HCM6thLib
 									l2s[j] = totalManeuver;
 									}
 								}
-							else if (PhaseSequenceN[i, phase2] == "Lag" & PhaseSequenceN[i, q] == "Lag" | PhaseSequenceN[i, phase2] == "Lag" & PhaseLeftModeN[i, q] == "Perm." | PhaseSequenceN[i, phase2] == "Lag" & PhaseLeftModeN[i, otherPhase] == "Perm.")
+							else if (PhaseSequenceN[i, phase2] == "Lag" & PhaseSequenceN[i, q] == "Lag" | PhaseSequenceN[i, phase2] == "Lag" & PhaseLeftModeN[i, q] == "Perm." | PhaseSequenceN[i, phase2] == "Lag" & PhaseLeftModeN[i, oppThru] == "Perm.")
 								{
 								//          lagging phase with lagging permissive left turns
 								caseNo[i, j] = (float)(Conversion.Int(caseNo[i, j]) + 0.4);
-								y3 = TimerDuration[i, phase4] - TimerIntergreen[i, phase4];
+								y3 = TimerDuration[i, concurThruTimer] - TimerIntergreen[i, concurThruTimer];
 								permEndUse = TimerDuration[i, n] - y3;
 								if (permEndUse < 0)
 									{
@@ -747,20 +747,20 @@ namespace HCM6thLib
 								if (PhaseDallasN[i, phase2] == 1)
 									{
 									argIntNo = i;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argLostTime = startUpLost;
 									argEndUse = z1;
-									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argPhase4, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
+									TimerPermEffGreen[i, j] = getPermissiveLeftEffGreen(ref argIntNo, ref argConcurThruTimer, ref argN, ref argFlag, ref argLostTime, ref argEndUse);
 									argIntNo = i;
 									argPhase = j;
-									argPhase4 = phase4;
+									argConcurThruTimer = concurThruTimer;
 									argN = n;
 									argFlag = 1;
 									argExtra = 0.0;
 									argEndUse = z1;
-									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argPhase4, ref argN, ref argFlag, ref argExtra, ref argEndUse);
+									l2s[j] = getPermissiveLeftServeTime(ref argIntNo, ref argPhase, ref argConcurThruTimer, ref argN, ref argFlag, ref argExtra, ref argEndUse);
 									}
 								else
 									{

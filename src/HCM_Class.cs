@@ -232,13 +232,13 @@ namespace HCM6thLib
 
         /// <summary>
         /// Green of opposing through timer n; with flag 0 the smaller of that and the green of
-        /// timer phase4, as both must show green. Flag 1 is the Dallas display, which follows
-        /// timer n alone.
+        /// timer concurThruTimer, as both must show green. Flag 1 is the Dallas display, which
+        /// follows timer n alone.
         /// </summary>
-        private float getPermissiveGreen(ref object intNo, ref object phase4, ref object n, ref object flag)
+        private float getPermissiveGreen(ref object intNo, ref object concurThruTimer, ref object n, ref object flag)
         {
             int i = Conversions.ToInteger(intNo);
-            int p = Conversions.ToInteger(phase4);
+            int p = Conversions.ToInteger(concurThruTimer);
             float g = TimerDuration[i, Conversions.ToInteger(n)] - TimerIntergreen[i, Conversions.ToInteger(n)];
             if (Conversions.ToInteger(flag) == 0 & TimerDuration[i, p] - TimerIntergreen[i, p] < g)
             {
@@ -251,9 +251,9 @@ namespace HCM6thLib
         /// Permissive left-turn effective green: the permissive green less lostTime plus endUse,
         /// at least 0.1.
         /// </summary>
-        public float getPermissiveLeftEffGreen(ref object intNo, ref object phase4, ref object n, ref object flag, ref object lostTime, ref object endUse)
+        public float getPermissiveLeftEffGreen(ref object intNo, ref object concurThruTimer, ref object n, ref object flag, ref object lostTime, ref object endUse)
         {
-            float g = getPermissiveGreen(ref intNo, ref phase4, ref n, ref flag) - Conversions.ToSingle(lostTime) + Conversions.ToSingle(endUse);
+            float g = getPermissiveGreen(ref intNo, ref concurThruTimer, ref n, ref flag) - Conversions.ToSingle(lostTime) + Conversions.ToSingle(endUse);
             return Math.Max(g, 0.1f);
         }
 
@@ -262,13 +262,13 @@ namespace HCM6thLib
         /// timer n's longer movement and its start-up lost time, less extra, plus endUse; between
         /// 0 and the effective green of timer phase.
         /// </summary>
-        public float getPermissiveLeftServeTime(ref object intNo, ref object phase, ref object phase4, ref object n, ref object flag, ref object extra, ref object endUse)
+        public float getPermissiveLeftServeTime(ref object intNo, ref object phase, ref object concurThruTimer, ref object n, ref object flag, ref object extra, ref object endUse)
         {
             int i = Conversions.ToInteger(intNo);
             int t = Conversions.ToInteger(n);
             int s = getLongerLTTHRT(ref intNo, ref n);
             float z = TimerQueClearTime[i, t, s] + IntStartUpLostTimeN[i, TimerPhaseAssign[i, t, s]];
-            float g = getPermissiveGreen(ref intNo, ref phase4, ref n, ref flag) - z - Conversions.ToSingle(extra) + Conversions.ToSingle(endUse);
+            float g = getPermissiveGreen(ref intNo, ref concurThruTimer, ref n, ref flag) - z - Conversions.ToSingle(extra) + Conversions.ToSingle(endUse);
             return Math.Min(Math.Max(g, 0f), TimerPermEffGreen[i, Conversions.ToInteger(phase)]);
         }
     }
