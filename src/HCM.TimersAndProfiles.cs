@@ -79,11 +79,11 @@ namespace HCM6thLib
         public void ComputePortionOnGreen(ref int segNo, ref int upInt, float[,] ProjectedFlowProfileT)
         {
             // n and d start at zero so the conflicting-flow slot 4 reads lane index 0.
-            int cycle, n = 0, d = 0, downInt, seg, timerRow;
+            int timer, n = 0, d = 0, downInt, step, slot;
             int upLeftLane, upThruLane, upRightLane, downLeftLane, downThruLane, downRightLane;
 
             float[,] demandVol;
-            float prevDemand, prevGreen, newGreen;
+            float demand, greenDemand, totalDemand;
             // One increment per rounded second of the upstream cycle, for example a 90.4 s cycle
             // gives 90 increments.
             int numIncrements = checked((int)Math.Round(Conversion.Int(CycleLength[upInt] / 1f + 0.5)));
@@ -150,15 +150,15 @@ namespace HCM6thLib
                         // and used unscaled otherwise.
                         if (IntLanesN[upInt, n] > 0)
                         {
-                            prevDemand = ProjectedFlowProfileT[m, i] * ODmatrix[segNo, orientationC, 0, m, j] * IntLanesN[upInt, n];
+                            demand = ProjectedFlowProfileT[m, i] * ODmatrix[segNo, orientationC, 0, m, j] * IntLanesN[upInt, n];
                         }
                         else
                         {
-                            prevDemand = ProjectedFlowProfileT[m, i] * ODmatrix[segNo, orientationC, 0, m, j];
+                            demand = ProjectedFlowProfileT[m, i] * ODmatrix[segNo, orientationC, 0, m, j];
                         }
                         // Each downstream movement sums the OD-weighted share of all four upstream
                         // flows for the same increment.
-                        demandVol[j, i] = demandVol[j, i] + prevDemand;  // cumulative.
+                        demandVol[j, i] = demandVol[j, i] + demand;  // cumulative.
                     }
                 }
             }
@@ -180,43 +180,41 @@ namespace HCM6thLib
                 // getTimerNo takes refs of type object, so locals are boxed and read back after
                 // the call.
                 object refDownInt = downInt;
-                object refTimer = d;
-                int refCycle = getTimerNo(ref refDownInt, ref refTimer);
-                d = Conversions.ToInteger(refTimer);
+                object refMvmt = d;
+                timer = getTimerNo(ref refDownInt, ref refMvmt);
+                d = Conversions.ToInteger(refMvmt);
                 downInt = Conversions.ToInteger(refDownInt);
-                cycle = refCycle;
 
                 // Adding 0.5 before Int rounds to the nearest whole second.
-                int timerStart = checked((int)Math.Round(Conversion.Int(TimerStartTime[downInt, cycle] / 1f + 0.5)));
-                int effGreenStart = checked((int)Math.Round(Conversion.Int((TimerStartTime[downInt, cycle] + IntStartUpLostTimeN[downInt, d]) / 1f + 0.5)));
+                int timerStart = checked((int)Math.Round(Conversion.Int(TimerStartTime[downInt, timer] / 1f + 0.5)));
+                int effGreenStart = checked((int)Math.Round(Conversion.Int((TimerStartTime[downInt, timer] + IntStartUpLostTimeN[downInt, d]) / 1f + 0.5)));
                 // The effective green ends at timer end minus intergreen plus end use, e.g. 10 +
                 // 30 - 5 + 2 = 37.
-                int effGreenEnd = checked((int)Math.Round(Conversion.Int((TimerStartTime[downInt, cycle] + TimerDuration[downInt, cycle] - TimerIntergreen[downInt, cycle] + IntEndUseN[downInt, d]) / 1f + 0.5)));
-                newGreen = 0.0f;
-                prevGreen = 0.0f;
+                int effGreenEnd = checked((int)Math.Round(Conversion.Int((TimerStartTime[downInt, timer] + TimerDuration[downInt, timer] - TimerIntergreen[downInt, timer] + IntEndUseN[downInt, d]) / 1f + 0.5)));
+                totalDemand = 0.0f;
+                greenDemand = 0.0f;
                 greenInterval = 0.0f;
 
-                int NumIncrements = checked(numIncrements - 1);
                 // Scanning starts at the timer start and wraps with the modulus, so green windows
                 // past the cycle end still match demand slots.
-                for (int i = 0; i <= NumIncrements; i = checked(i + 1))
+                for (int i = 0; i <= numIncrements - 1; i = checked(i + 1))
                 {
-                    seg = checked(i + timerStart);
-                    timerRow = seg % numIncrements;
-                    newGreen = newGreen + demandVol[k, timerRow];
-                    // seg is compared before wrapping, so it must stay in the same unwrapped scale
+                    step = checked(i + timerStart);
+                    slot = step % numIncrements;
+                    totalDemand = totalDemand + demandVol[k, slot];
+                    // step is compared before wrapping, so it must stay in the same unwrapped scale
                     // as the green start and end.
-                    if (seg >= effGreenStart & seg < effGreenEnd)
+                    if (step >= effGreenStart & step < effGreenEnd)
                     {
-                        prevGreen = prevGreen + demandVol[k, timerRow];
+                        greenDemand = greenDemand + demandVol[k, slot];
                         greenInterval = greenInterval + 1.0f;
                     }
                 }
 
                 // No arriving demand gives a portion of zero instead of dividing by zero.
-                if (newGreen > 0.0f)
+                if (totalDemand > 0.0f)
                 {
-                    IntPortionOnGreenN[downInt, d] = prevGreen / newGreen;
+                    IntPortionOnGreenN[downInt, d] = greenDemand / totalDemand;
                 }
                 else
                 {
