@@ -234,9 +234,9 @@ namespace HCM6thLib
         public void ComputeProjectedProfile(object segNo, object upInt, object junctionNo, object RunTime, float[,] DischargeFlowProfileT, float[,] ProjectedFlowProfileT)
         {
             int numIncrements;
-            float turnRatio;
+            float runTime;
             int i, n, j, k;
-            int numTimers;
+            int prevIndex;
             int travelTimeSteps;
 
             numIncrements = checked((int)Math.Round(Conversion.Int(CycleLength[Conversions.ToInteger(upInt)] / 1f + 0.5)));
@@ -256,12 +256,12 @@ namespace HCM6thLib
                 DischargeFlowProfileT[4, k] = SegOriginVol[Conversions.ToInteger(segNo), orientationC, Conversions.ToInteger(junctionNo), 4] / 3600.0f * 1f;
             }
 
-            turnRatio = Conversions.ToSingle(Operators.DivideObject(RunTime, 1));
+            runTime = Conversions.ToSingle(Operators.DivideObject(RunTime, 1));
             // Smoothing factor F = 1 / (1 + alpha*T + 0.315); with alpha 0 it is about 0.76.
-            float delayDispersionTerm = (float)(1.0 / (1f + CalibAlphaBeta * turnRatio + 0.315));
+            float delayDispersionTerm = (float)(1.0 / (1f + CalibAlphaBeta * runTime + 0.315));
             // The lag is T - 1/F + 1 plus the calibration term, rounded, e.g. T 20 and F 0.76 give
             // 20 steps.
-            travelTimeSteps = checked((int)Math.Round(Conversion.Int(turnRatio - 1f / delayDispersionTerm + 1f + CalibTravelTime + 0.5)));
+            travelTimeSteps = checked((int)Math.Round(Conversion.Int(runTime - 1f / delayDispersionTerm + 1f + CalibTravelTime + 0.5)));
             for (i = 1; i <= 4; i = checked(i + 1))
             {
                 for (j = 0; j <= 1; j = checked(j + 1))
@@ -278,18 +278,17 @@ namespace HCM6thLib
             {
                 for (i = 1; i <= 4; i = checked(i + 1))
                 {
-                    int NumIncrements = checked(numIncrements - 1);
-                    for (k = 0; k <= NumIncrements; k = checked(k + 1))
+                    for (k = 0; k <= numIncrements - 1; k = checked(k + 1))
                     {
                         j = checked(k + travelTimeSteps) % numIncrements;
                         // Index j - 1 wraps to the last increment when j is 0, keeping the
                         // recursion circular.
-                        numTimers = checked(j - 1);
-                        if (numTimers < 0)
+                        prevIndex = checked(j - 1);
+                        if (prevIndex < 0)
                         {
-                            numTimers = checked(numIncrements - 1);
+                            prevIndex = checked(numIncrements - 1);
                         }
-                        ProjectedFlowProfileT[i, j] = DischargeFlowProfileT[i, k] * delayDispersionTerm + ProjectedFlowProfileT[i, numTimers] * (1f - delayDispersionTerm);
+                        ProjectedFlowProfileT[i, j] = DischargeFlowProfileT[i, k] * delayDispersionTerm + ProjectedFlowProfileT[i, prevIndex] * (1f - delayDispersionTerm);
                     }
                 }
             }
