@@ -299,49 +299,46 @@ namespace HCM6thLib
         public void ComputeProtRightTurn()
         {
 
-            int metRow, intNo, lane, metCol, j, metTimer;
+            int timer, intNo, lane, compLeft, j, leftTimer;
 
-            int intCount = NbrIntersections;
-            for (intNo = 1; intNo <= intCount; intNo = checked(intNo + 1))
+            for (intNo = 1; intNo <= NbrIntersections; intNo = checked(intNo + 1))
             {
-                for (metRow = 1; metRow <= 8; metRow = checked(metRow + 1))
+                for (timer = 1; timer <= 8; timer = checked(timer + 1))
                 {
                     // Column 3 of the timer assignment holds the right-turn lane served by this
                     // timer.
-                    lane = TimerPhaseAssign[intNo, metRow, 3];
+                    lane = TimerPhaseAssign[intNo, timer, 3];
                     if (IntLanesN[intNo, lane] > 0)
                     {
                         object reflane = lane;
-                        int refleanleft = getComplementaryLeft(ref reflane);
+                        compLeft = getComplementaryLeft(ref reflane);
                         lane = Conversions.ToInteger(reflane);
-                        metCol = refleanleft;
-                        if (PhaseProtRightN[intNo, metCol] == 1)
+                        if (PhaseProtRightN[intNo, compLeft] == 1)
                         {
                             object refintNo = intNo;
-                            object refmetCol = metCol;
-                            int refmetTimer = getTimerNo(ref refintNo, ref refmetCol);
-                            metCol = Conversions.ToInteger(refmetCol);
+                            object refCompLeft = compLeft;
+                            leftTimer = getTimerNo(ref refintNo, ref refCompLeft);
+                            compLeft = Conversions.ToInteger(refCompLeft);
                             intNo = Conversions.ToInteger(refintNo);
-                            metTimer = refmetTimer;
                             // A shared protected-permitted timer, if set, supplies the duration
                             // instead of the left turn's own timer.
-                            j = TimerProtPermWithShared[intNo, metTimer];
+                            j = TimerProtPermWithShared[intNo, leftTimer];
                             if (j > 0)
                             {
-                                metTimer = j;
+                                leftTimer = j;
                             }
 
                             // Saturation flow is divided by the right-turn equivalency, then
                             // scaled by the parking/bus and lane-use adjustments.
-                            TimerProtRTSatFlow[intNo, metRow] = IntSatFlowN[intNo, lane] / RightTurnEquivalency * IntParkBusSatFlowAdjN[intNo, lane] * IntLaneUseFactorN[intNo, lane];
-                            TimerProtRTEffGreen[intNo, metRow] = TimerDuration[intNo, metTimer] - TimerIntergreen[intNo, metTimer] - IntStartUpLostTimeN[intNo, lane] + IntEndUseN[intNo, lane];
+                            TimerProtRTSatFlow[intNo, timer] = IntSatFlowN[intNo, lane] / RightTurnEquivalency * IntParkBusSatFlowAdjN[intNo, lane] * IntLaneUseFactorN[intNo, lane];
+                            TimerProtRTEffGreen[intNo, timer] = TimerDuration[intNo, leftTimer] - TimerIntergreen[intNo, leftTimer] - IntStartUpLostTimeN[intNo, lane] + IntEndUseN[intNo, lane];
                         }
                         else
                         {
                             // Right turns without a protected left complement get zero flow and
                             // zero green, so later stages see no protected capacity.
-                            TimerProtRTSatFlow[intNo, metRow] = 0.0f;
-                            TimerProtRTEffGreen[intNo, metRow] = 0.0f;
+                            TimerProtRTSatFlow[intNo, timer] = 0.0f;
+                            TimerProtRTEffGreen[intNo, timer] = 0.0f;
                         }
                     }
                 }
