@@ -102,9 +102,9 @@ namespace HCM6thLib
                 {
                     N_sr = 0;
                 }
-                float satN_mLeft, othermThruAdjustment, satN_mRight, npS;
+                float satN_mLeft, satN_mThru, satN_mRight, npS;
                 satN_mLeft = IntSatFlowN[Convert.ToInt32(I), Convert.ToInt32(mLeft)];
-                othermThruAdjustment = IntSatFlowN[Convert.ToInt32(I), Convert.ToInt32(mThru)] * IntSpillbackFactorN[Convert.ToInt32(I), Convert.ToInt32(mThru)] * IntMidSegCapFactorN[Convert.ToInt32(I), Convert.ToInt32(mThru)];
+                satN_mThru = IntSatFlowN[Convert.ToInt32(I), Convert.ToInt32(mThru)] * IntSpillbackFactorN[Convert.ToInt32(I), Convert.ToInt32(mThru)] * IntMidSegCapFactorN[Convert.ToInt32(I), Convert.ToInt32(mThru)];
                 satN_mRight = IntSatFlowN[Convert.ToInt32(I), Convert.ToInt32(mRight)];
                 if (Convert.ToDouble(N_sl) == 1)
                 {
@@ -307,7 +307,7 @@ namespace HCM6thLib
                     {
                         cpL = 0;
                     }
-                    if (Convert.ToDouble(N_sl) > 0 & othermThruAdjustment > 0)
+                    if (Convert.ToDouble(N_sl) > 0 & satN_mThru > 0)
                     {
                         float Fp;
                         if (pL < 0.999 & pL > 0)
@@ -324,7 +324,7 @@ namespace HCM6thLib
                         // Fp is multiplied by 3600 and divided by the saturation flow, turning
                         // sneakers into equivalent green seconds before the whole term is scaled
                         // back by the saturation flow.
-                        cpSL = Convert.ToSingle((satadjN_L * othermThruAdjustment) * (Convert.ToDouble(grn_L) / (1d + pL * (adjLeftTurnEquival - 1d)) + Convert.ToDouble(grn_f) + npul / (1d + pL * (adjthroughTurnEquivalent - 1d)) + Convert.ToDouble(grn_u) / (1d + pL * (adjedmLeft - 1d)) + Fp * 3600d / othermThruAdjustment) / (Convert.ToDouble(grn_p) + Convert.ToDouble(grn_L)));
+                        cpSL = Convert.ToSingle((satadjN_L * satN_mThru) * (Convert.ToDouble(grn_L) / (1d + pL * (adjLeftTurnEquival - 1d)) + Convert.ToDouble(grn_f) + npul / (1d + pL * (adjthroughTurnEquivalent - 1d)) + Convert.ToDouble(grn_u) / (1d + pL * (adjedmLeft - 1d)) + Fp * 3600d / satN_mThru) / (Convert.ToDouble(grn_p) + Convert.ToDouble(grn_L)));
                     }
                     else
                     {
@@ -332,7 +332,7 @@ namespace HCM6thLib
                     }
                     if (Convert.ToDouble(N_t) > 0)
                     {
-                        cpT = satadjN_t * othermThruAdjustment * npS * adjmThru;
+                        cpT = satadjN_t * satN_mThru * npS * adjmThru;
                     }
                     else
                     {
@@ -340,7 +340,7 @@ namespace HCM6thLib
                     }
                     if (Convert.ToDouble(N_sr) > 0)
                     {
-                        cpSR = Convert.ToSingle((satadjN_R * othermThruAdjustment * npS) / (1d + pR * (adjRightTurnEquival - 1d)));
+                        cpSR = Convert.ToSingle((satadjN_R * satN_mThru * npS) / (1d + pR * (adjRightTurnEquival - 1d)));
                     }
                     else
                     {
