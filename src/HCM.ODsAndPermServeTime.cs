@@ -74,7 +74,7 @@ namespace HCM6thLib
 							}
 						// The new origin factor is computed from the destination factors just
 						// updated above, so the destination step must run first.
-						ODoutflow[i] = (float)(originVol[i] / ((float)newOutflow[i] + 0.00001));
+						ODoutflow[i] = (float)(originVol[i] / (newOutflow[i] + 0.00001));
 						}
 					diff = 0;
 					for (i = 1; i <= 4; i++)
@@ -101,7 +101,7 @@ namespace HCM6thLib
 						// Cell = seed times origin factor times destination factor, divided by the
 						// origin volume. The 0.00001 guard means a zero origin gives a zero cell,
 						// not a division fault.
-						ODmatrix[segNo, segDir, junctionNo, i, j] = (float)(ODseeds[i, j] * ODoutflow[i] * inflow[j] / ((float)originVol[i] + 0.00001));
+						ODmatrix[segNo, segDir, junctionNo, i, j] = (float)(ODseeds[i, j] * ODoutflow[i] * inflow[j] / (originVol[i] + 0.00001));
 						}
 					}
 				}
@@ -405,7 +405,7 @@ namespace HCM6thLib
 										{
 										totalManeuver = (float)0.1;
 										}
-									TimerPermEffGreen[i, j] = (float)(totalManeuver);
+									TimerPermEffGreen[i, j] = totalManeuver;
 									totalManeuver = TimerDuration[i, m];
 									if (z > totalManeuver)
 										{
@@ -668,9 +668,9 @@ namespace HCM6thLib
 										}
 									TimerPermEffGreen[i, j] = totalManeuver;
 									totalManeuver = (float)(TimerDuration[i, concurThruTimer] - TimerIntergreen[i, concurThruTimer] - TimerDuration[i, leftTimer] - z - 0.0 + z1);
-									if (totalManeuver < (float)0)
+									if (totalManeuver < 0)
 										{
-										totalManeuver = (float)0;
+										totalManeuver = 0;
 										}
 									if (totalManeuver > TimerPermEffGreen[i, j])
 										{

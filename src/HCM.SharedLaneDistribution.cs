@@ -505,7 +505,7 @@ namespace HCM6thLib
                     i = checked(i + 1);
                     // e is the Euclidean size of the change in the four shared-lane quantities
                     // over this pass.
-                    e = Convert.ToSingle(Math.Sqrt(Math.Pow((double)(v_q - q_th), 2) + Math.Pow((double)(v_sl - r_th), 2) + Math.Pow((double)(v_s - s_th), 2) + Math.Pow((double)(v_sr - t_th), 2)));
+                    e = Convert.ToSingle(Math.Sqrt(Math.Pow(v_q - q_th, 2) + Math.Pow(v_sl - r_th, 2) + Math.Pow(v_s - s_th, 2) + Math.Pow(v_sr - t_th, 2)));
                 }
             }
         }
